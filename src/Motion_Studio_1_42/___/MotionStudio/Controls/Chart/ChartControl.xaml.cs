@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Diagnostics;
 using System.Windows.Media.Animation;
+using MotionStudio.Plot;
 
 namespace MotionStudio.Controls.Chart
 {
@@ -525,6 +526,59 @@ namespace MotionStudio.Controls.Chart
             lastAreaYMin = valuePositionMinOut;
             pointPositionMin = locationX;
             valuePositionMax = valuePositionMaxOut - locationY;
+        }
+
+        /// <summary>
+        /// 按数据重新计算绘图区大小，更新滚动条，得到绘图区左边缘与上边缘的位置
+        /// </summary>
+        private void RefreshArea(out double pointPositionMin, out double valuePositionMax)
+        {
+            double height = chartAnalog.ActualHeight - 1, width = chartAnalog.ActualWidth;
+            double valuePositionMaxOut = 0, valuePositionMinOut = 0, pointPositionMaxOut = 0, pointPositionMinOut = 0;
+            CaculateAreaSize(analogChannels.Values, divHeight, pointRange, divWidth, height, width,
+                out valuePositionMaxOut, out valuePositionMinOut, out pointPositionMaxOut, out pointPositionMinOut);
+            double locationXMax = pointPositionMaxOut - pointPositionMinOut - width;
+            double locationYMax = valuePositionMaxOut - valuePositionMinOut - height;
+            //跟踪最新的数据点
+            if (pointTrace || locationX > locationXMax)
+            {
+                locationX = locationXMax;
+            }
+            if (valueTrace)
+            {
+                locationY = locationYMax / 2;
+            }
+            else if (locationY > locationYMax)
+            {
+                locationY = locationYMax;
+            }
+            isScrollHang = true;
+            hScroll.Maximum = locationXMax;
+            hScroll.ViewportSize = width;
+            hScroll.Value = locationX;
+            vScroll.Maximum = locationYMax;
+            vScroll.ViewportSize = height;
+            vScroll.Value = locationY;
+            isScrollHang = false;
+            lastAreaYMax = valuePositionMaxOut;
+            lastAreaYMin = valuePositionMinOut;
+            pointPositionMin = locationX;
+            valuePositionMax = valuePositionMaxOut - locationY;
+        }
+
+        /// <summary>
+        /// 计算绘图区的大小：包含所有数据，且至少为一屏；数据不足一屏时以零点为中心
+        /// </summary>
+        private void CaculateAreaSize(IEnumerable<ChartChannel> channels, double divHeight, double pointRange, double divWidth, double height, double width,
+            out double valuePositionMax, out double valuePositionMin, out double pointPositionMax, out double pointPositionMin)
+        {
+            GetValuePositionRange(channels, divHeight, out valuePositionMax, out valuePositionMin);
+            valuePositionMax = Math.Max(valuePositionMax, height / 2);
+            valuePositionMin = Math.Min(valuePositionMin, valuePositionMax - height);
+            double digitalMax, digitalMin;
+            GetPointPositionRange(channels, pointRange, divWidth, out pointPositionMax, out pointPositionMin);
+            GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out digitalMax, out digitalMin);
+            pointPositionMax = Math.Max(Math.Max(pointPositionMax, digitalMax), pointPositionMin + width);
         }
 
         /// <summary>
@@ -2167,6 +2221,45 @@ namespace MotionStudio.Controls.Chart
                 Refresh(ChartRefreshOperation.ZoomOut);
             }
             zoomActive = false;
+        }
+
+        /// <summary>
+        /// 把选中的矩形区域放大到整个绘图区
+        /// </summary>
+        /// <param name="zoom">选中的区域</param>
+        /// <param name="area">绘图区</param>
+        private void ZoomIn(Rect zoom, Rect area)
+        {
+            zoomActive = false;
+            if (zoom.Width < 1 || zoom.Height < 1)
+            {
+                return;
+            }
+            ZoomProperty property = new ZoomProperty();
+            property.LocationX = locationX;
+            property.LocationY = locationY;
+            property.PointRange = pointRange;
+            property.RateX = zoom.Width / area.Width;
+            property.RateY = zoom.Height / area.Height;
+            foreach (var channel in analogChannels)
+            {
+                property.ValueRanges[channel.Key] = channel.Value.Range;
+            }
+            zoomHistory.Push(property);
+
+            zoomStartPoint = GetX(zoom.X);
+            zoomStartValueLocation = (lastAreaYMax - locationY - zoom.Y) / property.RateY;
+            SetPointRange(pointRange * property.RateX);
+            foreach (var channel in analogChannels.Values)
+            {
+                channel.Range *= property.RateY;
+            }
+            SetScaleChannel(scaleChannelIndex);
+            Refresh(ChartRefreshOperation.ZoomIn);
+            if (ZoomChanged != null)
+            {
+                ZoomChanged(this, new ZoomChangedEventArgs(Direction.In, property));
+            }
         }
 
         private void Zoom(Point start, Point end)
