@@ -42,8 +42,8 @@ namespace MotionStudio.OscilloScope.Model
             Sample = new SampleViewModel(driverInfo);
             AnalogChannels = new ObservableCollection<AnalogChannelViewModel>();
             DigitalChannels = new ObservableCollection<DigitalChannelViewModel>();
-            ChannelVisibleChanged += OnChannelVisibleChanged;
-            ChannelColorChanged += OnChannelColorChanged;
+            ChannelVisibleChanged += UpdateStatisticsRows;
+            ChannelColorChanged += UpdateStatisticsBrush;
         }
 
         #region Propertys
@@ -192,8 +192,8 @@ namespace MotionStudio.OscilloScope.Model
             AnalogChannels.Add(channel);
             channel.Color = AnalogColors[(index - 1) % AnalogColors.Length];
             channel.RefreshChannelFunctions();
-            channel.AxisChanged += OnAnalogAxisChanged;
-            OnAnalogAxisChanged(channel, null);
+            channel.AxisChanged += UpdateAnalogLegend;
+            UpdateAnalogLegend(channel, null);
             return channel;
         }
 
@@ -213,21 +213,21 @@ namespace MotionStudio.OscilloScope.Model
             channel.Color = DigitalColors[(index - 1) % DigitalColors.Length];
             channel.SelectedChannelFunction = channel.ChannelFunctions.FirstOrDefault();
             channel.IsSelected = true;
-            channel.AxisChanged += OnDigitalAxisChanged;
-            OnDigitalAxisChanged(channel, null);
+            channel.AxisChanged += UpdateDigitalLegend;
+            UpdateDigitalLegend(channel, null);
             return channel;
         }
 
         /// <summary>
         /// 图例随通道的轴更新
         /// </summary>
-        void OnAnalogAxisChanged(object sender, AxisViewModel axis)
+        void UpdateAnalogLegend(object sender, AxisViewModel axis)
         {
             var channel = (AnalogChannelViewModel)sender;
             Chart.AddLegend(channel.Index, channel.AxisText, channel.SelectedChannelFunction?.Name, channel.IsSelected, true, channel.IsShowHex);
         }
 
-        void OnDigitalAxisChanged(object sender, AxisViewModel axis)
+        void UpdateDigitalLegend(object sender, AxisViewModel axis)
         {
             var channel = (DigitalChannelViewModel)sender;
             Chart.AddLegend(channel.Index, channel.AxisText, channel.SelectedChannelFunction?.Name, channel.IsSelected, false);
@@ -256,6 +256,7 @@ namespace MotionStudio.OscilloScope.Model
         {
             IsReadOnly = true;
             Chart.Clear();
+            Chart.SetHistoryVisiable(0, true);
             Chart.SetTimeInterval(model.Interval);
             foreach (var channel in AnalogChannels)
             {
@@ -285,7 +286,7 @@ namespace MotionStudio.OscilloScope.Model
                     channel.Color = item.Color;
                     channel.IsSelected = true;
                     Chart.AddPoints(item.Index, item.Values, true);
-                    OnAnalogAxisChanged(channel, null);
+                    UpdateAnalogLegend(channel, null);
                 }
                 else
                 {
@@ -300,10 +301,9 @@ namespace MotionStudio.OscilloScope.Model
                     Chart.AddDigitalChannel(item.Index, channel.Range, channel.Offset, StringToBrush(channel.Color));
                     channel.IsSelected = true;
                     Chart.AddPoints(item.Index, item.Values, false);
-                    OnDigitalAxisChanged(channel, null);
+                    UpdateDigitalLegend(channel, null);
                 }
             }
-            Chart.SetHistoryVisiable(0, true);
             Chart.Refresh(ChartRefreshOperation.Refresh);
         }
         #endregion
@@ -315,19 +315,19 @@ namespace MotionStudio.OscilloScope.Model
             Cursor.ErrorChannelIndex = AnalogChannels.Count > 0 ? AnalogChannels[AnalogChannels.Count - 1].Index : -1;
             foreach (var channel in AnalogChannels)
             {
-                OnChannelVisibleChanged(this, new ChannelVisibleChangedEventArgs(channel.Index, false, channel.IsSelected));
+                UpdateStatisticsRows(this, new ChannelVisibleChangedEventArgs(channel.Index, false, channel.IsSelected));
             }
             foreach (var channel in DigitalChannels)
             {
-                OnChannelVisibleChanged(this, new ChannelVisibleChangedEventArgs(channel.Index, true, channel.IsSelected));
+                UpdateStatisticsRows(this, new ChannelVisibleChangedEventArgs(channel.Index, true, channel.IsSelected));
             }
-            Chart.CursorChanged += OnChartCursorChanged;
+            Chart.CursorChanged += (sender, e) => UpdateStatistics();
         }
 
         /// <summary>
         /// 统计行随通道的可见性增减
         /// </summary>
-        void OnChannelVisibleChanged(object sender, ChannelVisibleChangedEventArgs e)
+        void UpdateStatisticsRows(object sender, ChannelVisibleChangedEventArgs e)
         {
             if (Cursor == null)
             {
@@ -362,7 +362,7 @@ namespace MotionStudio.OscilloScope.Model
             UpdateStatistics();
         }
 
-        void OnChannelColorChanged(object sender, ChannelColorChangedEventArgs e)
+        void UpdateStatisticsBrush(object sender, ChannelColorChangedEventArgs e)
         {
             if (Cursor == null)
             {
@@ -382,11 +382,6 @@ namespace MotionStudio.OscilloScope.Model
                     row.Brush = e.Brush;
                 }
             }
-        }
-
-        void OnChartCursorChanged(object sender, EventArgs e)
-        {
-            UpdateStatistics();
         }
 
         /// <summary>
