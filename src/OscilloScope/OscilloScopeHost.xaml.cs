@@ -54,6 +54,7 @@ namespace MotionStudio.OscilloScope
             {
                 dbModel = value;
                 viewModel.ShowCapture(value);
+                RefreshStatistics();
             }
         }
         #endregion
@@ -97,6 +98,18 @@ namespace MotionStudio.OscilloScope
             {
                 chart.SetHistoryVisiable(0, true);
                 chart.Refresh(ChartRefreshOperation.Scroll);
+                RefreshStatistics();
+            }
+        }
+
+        /// <summary>
+        /// 图表数据改变后刷新游标统计
+        /// </summary>
+        private void RefreshStatistics()
+        {
+            if (viewModel.Cursor != null)
+            {
+                viewModel.UpdateStatistics();
             }
         }
 
@@ -141,6 +154,7 @@ namespace MotionStudio.OscilloScope
                 }
                 chart.SetHistoryVisiable(0, true);
                 chart.Refresh(ChartRefreshOperation.Refresh);
+                RefreshStatistics();
                 if (!viewModel.Sample.Continuous || !viewModel.Sample.IsContinuousEnable)
                 {
                     viewModel.StopSample();

@@ -193,6 +193,13 @@ namespace MotionStudio.OscilloScope.Model
             channel.Color = AnalogColors[(index - 1) % AnalogColors.Length];
             channel.RefreshChannelFunctions();
             channel.AxisChanged += UpdateAnalogLegend;
+            channel.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(AnalogChannelViewModel.SelectedChannelFunction))
+                {
+                    UpdateAnalogLegend(sender, null);
+                }
+            };
             UpdateAnalogLegend(channel, null);
             return channel;
         }
@@ -214,6 +221,13 @@ namespace MotionStudio.OscilloScope.Model
             channel.SelectedChannelFunction = channel.ChannelFunctions.FirstOrDefault();
             channel.IsSelected = true;
             channel.AxisChanged += UpdateDigitalLegend;
+            channel.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(DigitalChannelViewModel.SelectedChannelFunction))
+                {
+                    UpdateDigitalLegend(sender, null);
+                }
+            };
             UpdateDigitalLegend(channel, null);
             return channel;
         }
@@ -274,6 +288,7 @@ namespace MotionStudio.OscilloScope.Model
                     var channel = AnalogChannels.FirstOrDefault(c => c.Index == item.Index) ?? AddAnalogChannel(item.Index);
                     var function = new AnalogChannelFunction(0, item.Name, "", FunctionType.Standard, item.Scale);
                     channel.Axises = axises;
+                    channel.SelectedAxisIndex = 0;
                     channel.ChannelFunctions = new ObservableCollection<AnalogChannelFunction> { function };
                     channel.SelectedChannelFunction = function;
                     Chart.SetAnalogScale(item.Index, item.Scale);
@@ -293,6 +308,7 @@ namespace MotionStudio.OscilloScope.Model
                     var channel = DigitalChannels.FirstOrDefault(c => c.Index == item.Index) ?? AddDigitalChannel(item.Index);
                     var function = new DigitalChannelFunction(0, item.Name, FunctionType.Digital);
                     channel.Axises = axises;
+                    channel.SelectedAxisIndex = 0;
                     channel.ChannelFunctions = new ObservableCollection<DigitalChannelFunction> { function };
                     channel.SelectedChannelFunction = function;
                     channel.Range = item.Range;
@@ -304,6 +320,7 @@ namespace MotionStudio.OscilloScope.Model
                     UpdateDigitalLegend(channel, null);
                 }
             }
+            Chart.SetScaleChannel(AnalogChannel.Index);
             Chart.Refresh(ChartRefreshOperation.Refresh);
         }
         #endregion
@@ -322,6 +339,15 @@ namespace MotionStudio.OscilloScope.Model
                 UpdateStatisticsRows(this, new ChannelVisibleChangedEventArgs(channel.Index, true, channel.IsSelected));
             }
             Chart.CursorChanged += (sender, e) => UpdateStatistics();
+            // 到位时间的设置改变时重新计算
+            Cursor.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(CursorStatisticsViewModel.IsINPTimeCulEnable) || e.PropertyName == nameof(CursorStatisticsViewModel.VelocityChannelIndex)
+                    || e.PropertyName == nameof(CursorStatisticsViewModel.ErrorChannelIndex) || e.PropertyName == nameof(CursorStatisticsViewModel.INPPosition))
+                {
+                    UpdateStatistics();
+                }
+            };
         }
 
         /// <summary>
@@ -387,7 +413,7 @@ namespace MotionStudio.OscilloScope.Model
         /// <summary>
         /// 根据游标位置及图表数据计算统计值
         /// </summary>
-        void UpdateStatistics()
+        public void UpdateStatistics()
         {
             Cursor.IsUIChanged = false;
             Cursor.UpdateCursorProperty();
