@@ -22,6 +22,7 @@ namespace MotionStudio.OscilloScope
         private readonly MainViewModel viewModel;
         private readonly ChannelCache analogCache = new ChannelCache();
         private readonly ChannelCache digitalCache = new ChannelCache();
+        private readonly DispatcherTimer refreshTimer;
         private DbModel dbModel;
 
         public OscilloScopeHost(IOscilloScopeClient client)
@@ -33,7 +34,10 @@ namespace MotionStudio.OscilloScope
             chart.SetPointAxisUnit("ms");
             chart.Loaded += OnChartLoaded;
             // 定时把连续采样的数据点从缓存移入图表
-            new DispatcherTimer(TimeSpan.FromMilliseconds(50), DispatcherPriority.Background, OnRefreshTimerTick, Dispatcher);
+            refreshTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(50), DispatcherPriority.Background, OnRefreshTimerTick, Dispatcher);
+            // 卸载时停止定时器，重新加载时再启动
+            Loaded += (sender, e) => refreshTimer.Start();
+            Unloaded += (sender, e) => refreshTimer.Stop();
         }
 
         #region Propertys

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using MotionStudio.OscilloScope.Common;
 using MotionStudio.OscilloScope.DataBase;
 using Xunit;
 
@@ -71,6 +72,20 @@ namespace MotionStudio.OscilloScope.Tests
             Assert.Equal(".lscsf", Path.GetExtension(scopePath));
             Assert.Equal("scope", File.ReadAllText(scopePath));
             Assert.Equal("parameters", File.ReadAllText(paramPath));
+        }
+
+        [Fact]
+        public void NewArchiveReplacesExistingFile()
+        {
+            string path = Path.Combine(folder, "saved.opz");
+            File.WriteAllText(path, "old");
+
+            new OpzArchive(path, true).Dispose();
+
+            using (var archive = ZipFile.OpenRead(path))
+            {
+                Assert.Empty(archive.Entries);
+            }
         }
 
         [Fact]

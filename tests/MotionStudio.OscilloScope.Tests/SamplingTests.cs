@@ -160,6 +160,24 @@ namespace MotionStudio.OscilloScope.Tests
         }
 
         [Fact]
+        public void SampleIsRefusedWhileContinuousSingleFrameRuns()
+        {
+            var cancellation = new CancellationTokenSource();
+            main.Sample.Continuous = true;
+            scope.Sample(new RecordingHost(), new List<AnalogChannelViewModel>(), digitalChannels, main.Trigger, main.Sample,
+                new SynchronousProgress(value => { }), cancellation.Token);
+
+            main.Sample.SelectedSampleRating = 1;
+            scope.Sample(new RecordingHost(), new List<AnalogChannelViewModel>(), digitalChannels, main.Trigger, main.Sample,
+                new SynchronousProgress(value => { }), cancellation.Token);
+            cancellation.Cancel();
+            scope.Wait(5000);
+
+            // 第二次采样未开始，间隔仍为第一次的0.125ms
+            Assert.Equal(1, drive.ReadAddressValue(40475, 0));
+        }
+
+        [Fact]
         public void HighPrecisionStreamReachesAddPoint()
         {
             var host = new RecordingHost();

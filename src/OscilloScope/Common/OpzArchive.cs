@@ -13,7 +13,7 @@ namespace MotionStudio.OscilloScope.Common
 
         public OpzArchive(string path, bool create)
         {
-            archive = ZipFile.Open(path, create ? ZipArchiveMode.Create : ZipArchiveMode.Read);
+            archive = create ? new ZipArchive(File.Create(path), ZipArchiveMode.Create) : ZipFile.Open(path, ZipArchiveMode.Read);
         }
 
         /// <summary>

@@ -166,7 +166,7 @@ namespace	MotionStudio.Controls
 					ctrl.Value = System.Convert.ToDecimal((string)e.NewValue);
 					break;
 				case NumericStyle.HexNumber:
-					ctrl.Value = System.Convert.ToUInt64((string)e.NewValue, 16);
+					ctrl.Value = System.Convert.ToInt64((string)e.NewValue, 16);
 					break;
 				case NumericStyle.Integer:
 					ctrl.Value = System.Convert.ToDecimal((string)e.NewValue);
@@ -251,7 +251,7 @@ namespace	MotionStudio.Controls
 			base.OnPreviewTextInput(e);
 
 			// 現在の文字列と入力された文字を結合して文字列を作成する
-			var	text = this.Text.Substring(0, this.SelectionStart) + e.Text + this.Text.Substring(this.SelectionStart);
+			var	text = this.Text.Substring(0, this.SelectionStart) + e.Text + this.Text.Substring(this.SelectionStart + this.SelectionLength);
 			// テキストが無いので抜ける
 			if (string.IsNullOrEmpty(text))	return;
 

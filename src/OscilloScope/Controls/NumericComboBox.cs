@@ -26,7 +26,7 @@ namespace	MotionStudio.Controls
 
 			if (e.Key == Key.Return)
 			{
-				this.GetBindingExpression(TextProperty).UpdateSource();
+				this.GetBindingExpression(TextProperty)?.UpdateSource();
 			}
 		}
 
@@ -48,7 +48,7 @@ namespace	MotionStudio.Controls
 		private	void	OnTextBoxPreviewTextInput(object sender, TextCompositionEventArgs e)
 		{
 			TextBox target = sender as TextBox;
-			var	text = target.Text.Substring(0, target.SelectionStart) + e.Text + target.Text.Substring(target.SelectionStart);
+			var	text = target.Text.Substring(0, target.SelectionStart) + e.Text + target.Text.Substring(target.SelectionStart + target.SelectionLength);
 
 			if (string.IsNullOrEmpty(text))
 			{

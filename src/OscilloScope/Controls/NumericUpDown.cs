@@ -146,7 +146,7 @@ namespace MotionStudio.Controls {
 					text = tb.Text + e.Text;
 				else
 				{
-					text = tb.Text.Substring(0, tb.SelectionStart) + e.Text + tb.Text.Substring(tb.SelectionStart);
+					text = tb.Text.Substring(0, tb.SelectionStart) + e.Text + tb.Text.Substring(tb.SelectionStart + tb.SelectionLength);
 					if (string.IsNullOrEmpty(text))
 					{
 						tb.Text = "0";

@@ -45,9 +45,10 @@ namespace MotionStudio.OscilloScope
 		/// <returns></returns>
 		public static IntPtr OpenOfflineFrame(IntPtr parent, string path, string connect, string languagePostfix, IntPtr proc)
 		{
+			Window window = null;
 			try
 			{
-				Window window = new Window();
+				window = new Window();
 				WindowInteropHelper wih = new WindowInteropHelper(window);
 				wih.Owner = parent;
 				OscilloScopeHost scope = new OscilloScopeHost(new MockClient());
@@ -68,6 +69,7 @@ namespace MotionStudio.OscilloScope
 			}
 			catch (Exception)
 			{
+				window?.Close();
 				Win32MessageBox.Show(parent, StringResource.OpenFileFail, StringResource.Tips, MessageBoxButton.OK, MessageBoxImage.Warning, StringResource.LangId);
 			}
 			return IntPtr.Zero;
@@ -83,11 +85,11 @@ namespace MotionStudio.OscilloScope
 		{
 			using (var opzArchive = new OpzArchive(path, false))
 			{
-				string scopeFilePath = Path.GetTempFileName();
+				string scopeFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 				scopeFilePath = Path.ChangeExtension(scopeFilePath, "lscsf");
 
 				//解压配置文件  
-				string oscFilePath = Path.GetTempFileName();
+				string oscFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 				oscFilePath = Path.ChangeExtension(oscFilePath, "lsr");
 
 				opzArchive.Extract(scopeFilePath, "osc");

@@ -106,7 +106,7 @@ namespace MotionStudio.OscilloScope
 			{
 				return;
 			}
-			if (axisIndex < 0 && axisIndex >= this.supportAnalogChannelCount)
+			if (axisIndex < 0 || axisIndex >= this.supportAnalogChannelCount)
 			{
 				return;
 			}
@@ -203,7 +203,7 @@ namespace MotionStudio.OscilloScope
 			{
 				return;
 			}
-			if (sampleTask != null && sampleTask.Status == TaskStatus.Running)
+			if (sampleTask != null && !sampleTask.IsCompleted)
 			{
 				return;
 			}
@@ -255,7 +255,8 @@ namespace MotionStudio.OscilloScope
 			{
 				this.sampleTask = Task.Factory.StartNew(() =>
 				{
-					Mutex mutex = new Mutex(true, MainViewModel.MutexName);
+					bool owned;
+					Mutex mutex = new Mutex(true, MainViewModel.MutexName, out owned);
 					try
 					{
 						do
@@ -270,7 +271,6 @@ namespace MotionStudio.OscilloScope
 							SingelSample(analogChannels, digitalChannels, sample, trigger, scopeHost, progress, cancellationToken);
 
 						} while (sample.Continuous && sample.IsContinuousEnable);
-						mutex.ReleaseMutex();
 					}
 					catch (Exception ex)
 					{
@@ -278,6 +278,10 @@ namespace MotionStudio.OscilloScope
 					}
 					finally
 					{
+						if (owned)
+						{
+							mutex.ReleaseMutex();
+						}
 						mutex.Dispose();
 					}
 				}, cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Current).ContinueWith((t) =>
@@ -309,12 +313,12 @@ namespace MotionStudio.OscilloScope
 				WriteUInt16(40474, 6826);
 				this.sampleTask = Task.Factory.StartNew(() =>
 				{
-					Mutex mutex = new Mutex(true, MainViewModel.MutexName);
+					bool owned;
+					Mutex mutex = new Mutex(true, MainViewModel.MutexName, out owned);
 					try
 					{
 						//从缓冲区读取数据
 						HighPercisionScopeMutilSample(analogChannels, digitalChannels, sample, scopeHost, cancellationToken);
-						mutex.ReleaseMutex();
 					}
 					catch (BufferIsFullException ex)
 					{
@@ -326,6 +330,10 @@ namespace MotionStudio.OscilloScope
 					}
 					finally
 					{
+						if (owned)
+						{
+							mutex.ReleaseMutex();
+						}
 						mutex.Dispose();
 						//关闭采样线程                      
 						WriteUInt16(40474, 7918);

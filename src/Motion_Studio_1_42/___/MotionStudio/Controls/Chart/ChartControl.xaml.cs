@@ -1473,6 +1473,7 @@ namespace MotionStudio.Controls.Chart
         public void ClearDigitalChannel()
         {
             digitalChannels.Clear();
+            tags.Clear();
         }
 
         /// <summary>
@@ -1875,7 +1876,7 @@ namespace MotionStudio.Controls.Chart
 
         private void OnDigitalMouseDown(object sender, MouseButtonEventArgs e)
         {
-            var position = e.GetPosition(chartAnalog);
+            var position = e.GetPosition(chartDigital);
             if (IsCursor(e.ChangedButton, Keyboard.Modifiers))
             {
                 CursorMove(e.ChangedButton, position);
@@ -2364,7 +2365,7 @@ namespace MotionStudio.Controls.Chart
         private void VScroll(int delta)
         {
             double tmpValue = vScroll.Value;
-            double newValue = delta / 120 * -100 + tmpValue;
+            double newValue = delta / 120.0 * -100 + tmpValue;
             if (newValue > vScroll.Maximum)
             {
                 newValue = vScroll.Maximum;
@@ -2379,7 +2380,7 @@ namespace MotionStudio.Controls.Chart
         private void HScroll(int delta)
         {
             double tmpValue = hScroll.Value;
-            double newValue = delta / 120 * 100 + tmpValue;
+            double newValue = delta / 120.0 * 100 + tmpValue;
             if (newValue > hScroll.Maximum)
             {
                 newValue = hScroll.Maximum;
