@@ -483,7 +483,7 @@ namespace MotionStudio.Controls.Chart
                 foreach (var item in tags)
                 {
                     item.Visibility = System.Windows.Visibility.Visible;
-                    item.Offset = valuePositionMax - (digitalChannels[(int)item.Value].Offset / digitalChannels[(int)item.Value].Range * GetDivHeight() + 8);
+                    item.Offset = valuePositionMax - (digitalChannels[item.Value].Offset / digitalChannels[item.Value].Range * GetDivHeight() + 8);
                 }
                 chartDigital.SetPointProperty(pointPositionMin, pointRange, divWidth);
                 chartDigital.SetValueProperty(valuePositionMax, divHeight);
@@ -828,12 +828,11 @@ namespace MotionStudio.Controls.Chart
         /// </summary>
         public double GetTMax()
         {
-            double posMax, posMin;
-            GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out posMax, out posMin);
-            double negMax, negMin;
-            GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out negMax, out negMin);
-            double posInMax = Math.Max(posMax, negMax);
-            return posInMax;
+            double analogMax, analogMin;
+            GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out analogMax, out analogMin);
+            double digitalMax, digitalMin;
+            GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out digitalMax, out digitalMin);
+            return Math.Max(analogMax, digitalMax);
         }
 
         /// <summary>
@@ -1294,13 +1293,13 @@ namespace MotionStudio.Controls.Chart
         public void FitX()
         {
             IEnumerable<ChartChannel> channels = GetHistoryCount(analogChannels.Values) > 0 ? analogChannels.Values : digitalChannels.Values;
-            double posRange = 0, negRange = 0;
-            GetPointPositionRange(channels, GetPointRange(), GetDivWidth(), out posRange, out negRange);
-            if (posRange <= negRange)
+            double positionMax = 0, positionMin = 0;
+            GetPointPositionRange(channels, GetPointRange(), GetDivWidth(), out positionMax, out positionMin);
+            if (positionMax <= positionMin)
             {
                 return;
             }
-            double rate = (posRange - negRange) / chartAnalog.ActualWidth;
+            double rate = (positionMax - positionMin) / chartAnalog.ActualWidth;
             pointRange = Math.Ceiling(pointRange * rate);
         }
 
@@ -1597,7 +1596,7 @@ namespace MotionStudio.Controls.Chart
         /// </summary>
         private bool legendVisiable = false;
         private SortedDictionary<int, LegendItem> legends = new SortedDictionary<int, LegendItem>();
-        private const int TimeLegendIndex = -2147483648;
+        private const int TimeLegendIndex = int.MinValue;
         private const int DigitalChannlIndex = 1000;
 
         /// <summary>
@@ -1885,7 +1884,6 @@ namespace MotionStudio.Controls.Chart
 
         private void OnMouseUp(object sender, MouseButtonEventArgs e)
         {
-            var position = e.GetPosition(chartAnalog);
             EndZoom(e.ChangedButton);
             dragBeginPosition = 0;
             dragBeginLocationX = 0;
@@ -1894,7 +1892,6 @@ namespace MotionStudio.Controls.Chart
 
         private void OnMouseLeave(object sender, MouseEventArgs e)
         {
-            var position = e.GetPosition(chartAnalog);
             EndZoom(MouseButton.Left);
             if (traceAdorner != null)
             {
@@ -1993,11 +1990,11 @@ namespace MotionStudio.Controls.Chart
         private void MoveLegend(Point point)
         {
             if (legendVisiable == false) return;
-            double maxPos, minPos;
-            GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out minPos, out maxPos);
-            double posMax, posMin;
-            GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out posMin, out posMax);
-            maxPos = Math.Max(minPos, posMin);
+            double analogMax, analogMin;
+            GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out analogMax, out analogMin);
+            double digitalMax, digitalMin;
+            GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out digitalMax, out digitalMin);
+            double maxPos = Math.Max(analogMax, digitalMax);
             Trace.WriteLine("1754");
             if (point.X + locationX > maxPos)
             {
@@ -2112,11 +2109,11 @@ namespace MotionStudio.Controls.Chart
                 {
                     if (!clickAdorner.TVisiable) return;
 
-                    double maxPos, minPos;
-                    GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out minPos, out maxPos);
-                    double posMax, posMin;
-                    GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out posMin, out posMax);
-                    maxPos = Math.Max(minPos, posMin);
+                    double analogMax, analogMin;
+                    GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out analogMax, out analogMin);
+                    double digitalMax, digitalMin;
+                    GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out digitalMax, out digitalMin);
+                    double maxPos = Math.Max(analogMax, digitalMax);
                     if (position.X + locationX > maxPos)
                     {
                         return;
@@ -2139,11 +2136,11 @@ namespace MotionStudio.Controls.Chart
                 {
                     if (!clickAdorner.TVisiable) return;
 
-                    double maxPos, minPos;
-                    GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out minPos, out maxPos);
-                    double posMax, posMin;
-                    GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out posMin, out posMax);
-                    maxPos = Math.Max(minPos, posMin);
+                    double analogMax, analogMin;
+                    GetPointPositionRange(analogChannels.Values, pointRange, divWidth, out analogMax, out analogMin);
+                    double digitalMax, digitalMin;
+                    GetPointPositionRange(digitalChannels.Values, pointRange, divWidth, out digitalMax, out digitalMin);
+                    double maxPos = Math.Max(analogMax, digitalMax);
                     if (position.X + locationX > maxPos)
                     {
                         return;
@@ -2364,8 +2361,7 @@ namespace MotionStudio.Controls.Chart
 
         private void VScroll(int delta)
         {
-            double tmpValue = vScroll.Value;
-            double newValue = delta / 120.0 * -100 + tmpValue;
+            double newValue = delta / 120.0 * -100 + vScroll.Value;
             if (newValue > vScroll.Maximum)
             {
                 newValue = vScroll.Maximum;
@@ -2379,8 +2375,7 @@ namespace MotionStudio.Controls.Chart
 
         private void HScroll(int delta)
         {
-            double tmpValue = hScroll.Value;
-            double newValue = delta / 120.0 * 100 + tmpValue;
+            double newValue = delta / 120.0 * 100 + hScroll.Value;
             if (newValue > hScroll.Maximum)
             {
                 newValue = hScroll.Maximum;
@@ -2397,7 +2392,7 @@ namespace MotionStudio.Controls.Chart
         #region 计算函数
         private void GetValueRange(ChartChannel channel, out double max, out double min)
         {
-            double posMin = double.MaxValue, negMax = double.MinValue;
+            double minValue = double.MaxValue, maxValue = double.MinValue;
             for (int i = 0; i < channel.HistoryCount; ++i)
             {
                 if (historyVisiable[i])
@@ -2406,8 +2401,8 @@ namespace MotionStudio.Controls.Chart
                     {
                         foreach (var point in channel.GetHistory(i))
                         {
-                            posMin = Math.Min((uint)point, posMin);
-                            negMax = Math.Max((uint)point, negMax);
+                            minValue = Math.Min((uint)point, minValue);
+                            maxValue = Math.Max((uint)point, maxValue);
                         }
                     }
                     else
@@ -2415,42 +2410,42 @@ namespace MotionStudio.Controls.Chart
                         for (int j = 0; j < channel.GetHistoryCount(i); ++j)
                         {
                             double point = channel.GetHistoryValue(i, j);
-                            posMin = Math.Min(point, posMin);
-                            negMax = Math.Max(point, negMax);
+                            minValue = Math.Min(point, minValue);
+                            maxValue = Math.Max(point, maxValue);
                         }
                     }
                 }
             }
-            if (negMax < posMin)
+            if (maxValue < minValue)
             {
-                posMin = 0;
-                negMax = 0;
+                minValue = 0;
+                maxValue = 0;
             }
-            max = negMax;
-            min = posMin;
+            max = maxValue;
+            min = minValue;
         }
 
         private void GetValuePositionRange(ChartChannel channel, double divHeight, out double max, out double min)
         {
-            double posMin, negMax;
-            GetValueRange(channel, out posMin, out negMax);
-            min = Math.Floor((negMax + channel.Offset) / channel.Range) * divHeight;
-            max = Math.Ceiling((posMin + channel.Offset) / channel.Range) * divHeight;
+            double maxValue, minValue;
+            GetValueRange(channel, out maxValue, out minValue);
+            min = Math.Floor((minValue + channel.Offset) / channel.Range) * divHeight;
+            max = Math.Ceiling((maxValue + channel.Offset) / channel.Range) * divHeight;
         }
 
         private void GetValuePositionRange(IEnumerable<ChartChannel> channels, double divHeight, out double valuePositionMax, out double valuePositionMin)
         {
-            double posInMin = double.MaxValue, posInMax = double.MinValue;
+            double positionMin = double.MaxValue, positionMax = double.MinValue;
             foreach (var channel in channels)
             {
-                double posMax, posMin;
-                GetValuePositionRange(channel, divHeight, out posMax, out posMin);
-                posInMin = Math.Min(posMin, posInMin);
-                posInMax = Math.Max(posMax, posInMax);
+                double channelMax, channelMin;
+                GetValuePositionRange(channel, divHeight, out channelMax, out channelMin);
+                positionMin = Math.Min(channelMin, positionMin);
+                positionMax = Math.Max(channelMax, positionMax);
             }
-            valuePositionMin = posInMin;
-            valuePositionMax = posInMax;
-            if (posInMin > posInMax)
+            valuePositionMin = positionMin;
+            valuePositionMax = positionMax;
+            if (positionMin > positionMax)
             {
                 valuePositionMax = 0;
                 valuePositionMin = 0;
