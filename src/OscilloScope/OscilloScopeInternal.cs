@@ -186,7 +186,7 @@ namespace MotionStudio.OscilloScope
 			}
 			byte triggerType = (byte)((trigger.SelectedTriggerMode.Value & 0xF) | ((trigger.SelectedTriggerSource0.Value - 1) << 4));
 			//下载触发配置
-			WriteUInt16(40453, (ushort)((byte)triggerType << 8 | ((byte)triggerChannelType & 0x3F) | (byte)(triggerMode << 6)));
+			WriteUInt16(40453, (ushort)(triggerType << 8 | (triggerChannelType & 0x3F) | (byte)(triggerMode << 6)));
 			//下载触发值
 			WriteUInt16(40478, (ushort)(trigger.TriggerThreshold >> 16));
 			WriteUInt16(40479, (ushort)trigger.TriggerThreshold);
@@ -221,8 +221,6 @@ namespace MotionStudio.OscilloScope
 			this._enableDigitalChannel = false;
 			//设置采样频率
 			SetSampleInterval(sample.SelectedSampleRating);
-			triggerMode = 0;
-			triggerChannelType = 0;
 			if (trigger.SelectedTriggerSource0.Value < TriggerViewModel.ChannelTriggerSource.Value)
 			{
 				triggerMode = (byte)TriggerModeEnum.Immediately;
@@ -241,7 +239,7 @@ namespace MotionStudio.OscilloScope
 			byte triggerType = (byte)((trigger.SelectedTriggerMode.Value & 0xF) | ((trigger.SelectedTriggerSource0.Value - 1) << 4));
 
 			//下载触发配置
-			WriteUInt16(40453, (ushort)((byte)triggerType << 8 | ((byte)triggerChannelType & 0x3F) | (byte)(triggerMode << 6)));
+			WriteUInt16(40453, (ushort)(triggerType << 8 | (triggerChannelType & 0x3F) | (byte)(triggerMode << 6)));
 			//下载触发值
 			WriteUInt16(40478, (ushort)(trigger.TriggerThreshold >> 16));
 			WriteUInt16(40479, (ushort)trigger.TriggerThreshold);
@@ -251,7 +249,7 @@ namespace MotionStudio.OscilloScope
 				WriteUInt16(40560, trigger.Position);
 			}
 
-			if ((byte)sample.SelectedSampleMode == (byte)SampleMode.SingleFrame)
+			if (sample.SelectedSampleMode == SampleMode.SingleFrame)
 			{
 				this.sampleTask = Task.Factory.StartNew(() =>
 				{
@@ -360,7 +358,7 @@ namespace MotionStudio.OscilloScope
 			{
 				allChannelTypes[i] = analogChannels[i].SelectedChannelFunction.Number;
 				is32Bit[i] = analogChannels[i].Is32Bit;
-				analogDic[analogChannels[i].Index] = new List<int>(521);
+				analogDic[analogChannels[i].Index] = new List<int>(512);
 			}
 			for (var i = this.supportAnalogChannelCount; i < totalChannelCount; i++)
 			{
@@ -535,8 +533,6 @@ namespace MotionStudio.OscilloScope
 
 		private void MutilSample(IList<AnalogChannelViewModel> analogChannels, IList<DigitalChannelViewModel> digitalChannels, SampleViewModel sample, IOscilloScopeHost scopeHost, CancellationToken cancellationToken)
 		{
-			int supportAnalogChannelCount = this.supportAnalogChannelCount;
-			int supportDigitalChannelCount = this.supportDigitalChannelCount;
 			int totalChannelLengh = supportAnalogChannelCount * 4;
 			bool[] is32BitArray = new bool[supportAnalogChannelCount];
 			for (int i = 0; i < supportAnalogChannelCount; i++)
@@ -561,7 +557,7 @@ namespace MotionStudio.OscilloScope
 			int readLength = totalChannelLengh / 2;
 			while (this.client.IsConnected && !cancellationToken.IsCancellationRequested)
 			{
-				uint readcount = this.Read((ushort)40480, readLength, buffer);
+				uint readcount = this.Read(40480, readLength, buffer);
 				ArraySegment<byte> segment = new ArraySegment<byte>(buffer);
 				if (readcount != totalChannelLengh)
 				{
