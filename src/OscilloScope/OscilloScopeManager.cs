@@ -20,7 +20,7 @@ namespace MotionStudio.OscilloScope
 				Width = width,
 				Height = height,
 				ParentWindow = parent,
-				WindowStyle = unchecked((int)0x50000000),
+				WindowStyle = 0x50000000,
 			});
 
 			mainWindowSrc.SizeToContent = SizeToContent.WidthAndHeight;
@@ -35,7 +35,7 @@ namespace MotionStudio.OscilloScope
 
 		private static IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
 		{
-			return new IntPtr(0);
+			return IntPtr.Zero;
 		}
 
 		/// <summary>
@@ -89,13 +89,13 @@ namespace MotionStudio.OscilloScope
 				scopeFilePath = Path.ChangeExtension(scopeFilePath, "lscsf");
 
 				//解压配置文件  
-				string oscFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-				oscFilePath = Path.ChangeExtension(oscFilePath, "lsr");
+				string paramFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+				paramFilePath = Path.ChangeExtension(paramFilePath, "lsr");
 
 				opzArchive.Extract(scopeFilePath, "osc");
-				opzArchive.Extract(oscFilePath, "par");
+				opzArchive.Extract(paramFilePath, "par");
 				scopePath = scopeFilePath;
-				paramPath = oscFilePath;
+				paramPath = paramFilePath;
 			}
 		}
 	}
