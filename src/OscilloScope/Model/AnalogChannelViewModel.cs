@@ -223,9 +223,9 @@ namespace MotionStudio.OscilloScope.Model
         void OnRangeChanged()
         {
             // 量程最大限制为整型最大值
-            if (Range > (double)int.MaxValue)
+            if (Range > int.MaxValue)
             {
-                Range = (double)int.MaxValue;
+                Range = int.MaxValue;
                 return;
             }
 
@@ -263,15 +263,15 @@ namespace MotionStudio.OscilloScope.Model
         void OnOffsetChanged()
         {
             // 限制在整型范围内
-            if (Offset > (double)int.MaxValue)
+            if (Offset > int.MaxValue)
             {
-                Offset = (double)int.MaxValue;
+                Offset = int.MaxValue;
                 return;
             }
 
-            if (Offset < (double)int.MinValue)
+            if (Offset < int.MinValue)
             {
-                Offset = (double)int.MinValue;
+                Offset = int.MinValue;
                 return;
             }
 
