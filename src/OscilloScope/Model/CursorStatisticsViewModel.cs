@@ -30,7 +30,7 @@ namespace MotionStudio.OscilloScope.Model
 
         #region Propertys
 
-        uint _iNPPosition = 20;
+        uint _inpPosition = 20;
         double _t1Position;
         /// <summary>
         /// T1位置
@@ -367,13 +367,13 @@ namespace MotionStudio.OscilloScope.Model
         /// </summary>
         public uint INPPosition
         {
-            get => _iNPPosition; set
+            get => _inpPosition; set
             {
-                if (_iNPPosition == value)
+                if (_inpPosition == value)
                 {
                     return;
                 }
-                SetProperty(ref _iNPPosition, value);
+                SetProperty(ref _inpPosition, value);
             }
         }
 
@@ -393,35 +393,35 @@ namespace MotionStudio.OscilloScope.Model
             }
         }
 
-        double _iNPTime;
+        double _inpTime;
         /// <summary>
         /// INP时间 到位时间
         /// </summary>
         public double INPTime
         {
-            get => _iNPTime; set
+            get => _inpTime; set
             {
-                if (_iNPTime == value)
+                if (_inpTime == value)
                 {
                     return;
                 }
-                SetProperty(ref _iNPTime, value);
+                SetProperty(ref _inpTime, value);
             }
         }
 
-        string _iNPMessage;
+        string _inpMessage;
         /// <summary>
         /// 错误信息
         /// </summary>
         public string INPMessage
         {
-            get => _iNPMessage; set
+            get => _inpMessage; set
             {
-                if (_iNPMessage == value)
+                if (_inpMessage == value)
                 {
                     return;
                 }
-                SetProperty(ref _iNPMessage, value);
+                SetProperty(ref _inpMessage, value);
             }
         }
 
